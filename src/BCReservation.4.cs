@@ -24,12 +24,12 @@ namespace GalvaRix
             try
             {
                 //Lets keep details
-                BCClient client;
-                BCClient ContactAsClient = null;
-                BCClient ContactAsClient_1 = null;
-                BCClient MyClient = null;
-                BCClient _FinalAgentUsed = null;
-                BCClient _FinalAgentContact = null;
+                CClient client;
+                CClient ContactAsClient = null;
+                CClient ContactAsClient_1 = null;
+                CClient MyClient = null;
+                CClient _FinalAgentUsed = null;
+                CClient _FinalAgentContact = null;
 
 
                 XmlElement Node = RootNode, node, node2, node3;
@@ -96,7 +96,7 @@ namespace GalvaRix
                 //Second client
                 if (Res.iSecondClientId > 0)
                 {
-                    BCClient SecondClient = new CClient();
+                    CClient SecondClient = new CClient();
                     SecondClient.Fill(_DBInterface, Item.iClientsItemId, Res.iSecondClientId);
                 }
 
@@ -388,7 +388,7 @@ namespace GalvaRix
                     iClientToPrint = iClientId;
                 }
 
-                BCClient GuestClient;
+                CClient GuestClient;
 
                 GuestClient = client;
 
@@ -1551,7 +1551,7 @@ namespace GalvaRix
 
                                     if (s.dtStart < dts)
                                         dts = s.dtStart;
-                                    if (dte > s.dtEnd)
+                                    if (dte < s.dtEnd)
                                         dte = s.dtEnd;
                                 }
                                 TimeSpan ts = dte - dts;
@@ -1709,7 +1709,7 @@ namespace GalvaRix
                         iIndex_3 < Res.lstSubItems[iIndex_1].lstAdds.Count;
                         iIndex_3++)
                     {
-                        CSubItemAdds s2 = sbi.lstAdds[iIndex_3];
+                        CAdd s2 = sbi.lstAdds[iIndex_3];
                         if (!bHasSmartResources)
                             bHasSmartResources = s2.bCoupon;
                     }
@@ -1722,7 +1722,7 @@ namespace GalvaRix
                     &&
                     (Res.lstAdds != null && iIndex_2 < Res.lstAdds.Count); iIndex_2++)
                 {
-                    COrderResLineAdds s5 = (COrderResLineAdds)Res.lstAdds[iIndex_2];
+                    CAdd s5 = (CAdd)Res.lstAdds[iIndex_2];
                     if (!bHasSmartResources)
                         bHasSmartResources = s5.bCoupon;
                 }

@@ -1283,8 +1283,7 @@ namespace GalvaRix
                     if (iReservationLineId > 0 || bShowPaid)
                     {
                         // Two subtotals are shown only when this line has amounts in both
-                        // currencies. cReservationGrandTotal_SingleCurrency is increased by
-                        // cTotalPrice each time as well.
+                        // currencies.
                         if (cTotalPrice_ResCurrency > 0 && cTotalPriceAdds_ResCurrency > 0)
                         {
                             oL = new ByRoomLine();
@@ -1293,7 +1292,6 @@ namespace GalvaRix
                             oL.cPrice = cTotalPrice_ResCurrency;
                             oL.iCurrency = iItemNoVatCurrency;
 
-                            cReservationGrandTotal_SingleCurrency += cTotalPrice;
 
                             oL.Xsl(ref xmlDoc, ref SubNode, _DBInterface, eLang, ref OrderNode);
 
@@ -1303,7 +1301,6 @@ namespace GalvaRix
                             oL.cPrice = cTotalPriceAdds_ResCurrency;
                             oL.iCurrency = Res.iCurrency;
 
-                            cReservationGrandTotal_SingleCurrency += cTotalPrice;
 
                             oL.Xsl(ref xmlDoc, ref SubNode, _DBInterface, eLang, ref OrderNode);
                         }

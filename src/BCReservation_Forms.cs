@@ -262,11 +262,11 @@ namespace GalvaRix
                 {
                     // Outside District mode, MealSelectedZMOnly meals are dated one day after
                     // their timing date.
-                    Line_Res.sDate = ((BCMealTimingLine)A.lstMealsTiming[0]).dtDate.AddDays(A.eExtraType == eExtraType_t.MealSelectedZMOnly ? 1 : 0 ).ToString("dd/MM/yyyy");                
+                    Line_Res.sDate = ((CMealTimingLine)A.lstMealsTiming[0]).dtDate.AddDays(A.eExtraType == eExtraType_t.MealSelectedZMOnly ? 1 : 0 ).ToString("dd/MM/yyyy");                
                 }
                 else
                 {
-                    Line_Res.sDate = ((BCMealTimingLine)A.lstMealsTiming[0]).dtDate.ToString("dd/MM/yyyy"); 
+                    Line_Res.sDate = ((CMealTimingLine)A.lstMealsTiming[0]).dtDate.ToString("dd/MM/yyyy"); 
                 }
             }
             // bAdd is true only when the add-on has no meal timings.
@@ -445,10 +445,10 @@ namespace GalvaRix
                     Line_Res = new ByRoomLine();
 
                     Line_Res.sDesc = " - " + _DBInterface.Translate("date", eLang);
-                    Line_Res.iQty = Convert.ToInt16(((BCMealTimingLine)A.lstMealsTiming[i]).iAdults + ((BCMealTimingLine)A.lstMealsTiming[i]).iChilds);
+                    Line_Res.iQty = Convert.ToInt16(((CMealTimingLine)A.lstMealsTiming[i]).iAdults + ((CMealTimingLine)A.lstMealsTiming[i]).iChilds);
                     // Each meal timing gets its own line, with adults plus children as the
                     // quantity. It uses the same one-day shift for MealSelectedZMOnly.
-                    Line_Res.sDate = "  " + ((BCMealTimingLine)A.lstMealsTiming[i]).dtDate.AddDays(A.eExtraType == eExtraType_t.MealSelectedZMOnly ? 1 : 0).ToString("dd/MM/yyyy");
+                    Line_Res.sDate = "  " + ((CMealTimingLine)A.lstMealsTiming[i]).dtDate.AddDays(A.eExtraType == eExtraType_t.MealSelectedZMOnly ? 1 : 0).ToString("dd/MM/yyyy");
 
                     
                     LRes.Add(Line_Res);
@@ -717,6 +717,7 @@ namespace GalvaRix
                         CAdd A = lstAdds[i];
 
                         CExtra tmpExtra = new CExtra(_DBInterface);
+                        tmpExtra.Fill(iItemId, A.iExtraId);
 
                         if (tmpExtra.bOverLoadOnRoom && !A.bIsPackageLine)
                         {
