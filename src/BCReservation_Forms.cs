@@ -202,7 +202,7 @@ namespace GalvaRix
                     {
                         // In percent mode the discount is shown as a percentage of the full unit
                         // price times the quantity of the whole line, not of the adult part alone.
-                        Line_Res.cDiscount = tmpDiscount / (A.cUnitPrice * A.iQty) * 100;
+                        Line_Res.cDiscount = A.cUnitPrice * A.iQty == 0 ? 0 : tmpDiscount / (A.cUnitPrice * A.iQty) * 100;
                         Line_Res.bDiscountPercent = true;
                     }
 

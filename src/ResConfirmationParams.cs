@@ -31,7 +31,7 @@ namespace GalvaRix
         {
             Func<string, string> Param = sName => DBInterface.GetParam(iItemId, sName) ?? "";
             Func<string, bool> Flag = sName => Param(sName) == true.ToString();
-            Func<string, int> Number = sName => Param(sName).Length > 0 ? Convert.ToInt32(Param(sName)) : 0;
+            Func<string, int> Number = sName => { int i; return int.TryParse(Param(sName), out i) ? i : 0; };
 
             bExtendedSignature = Flag("bExtendedSignature");
             iExtendedSignature_BySalesSegment = Number("iExtendedSignature_BySalesSegment");
