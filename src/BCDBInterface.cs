@@ -10,6 +10,12 @@ namespace GalvaRix
     /// </summary>
     public abstract class BCDBInterface
     {
+        /// <summary>Row 0 of a result's first table, or null when there is none.</summary>
+        internal static DataRow FirstRow(DataSet ds)
+        {
+            return (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0) ? null : ds.Tables[0].Rows[0];
+        }
+
         // Reservation loading
         public abstract DataSet dsReservationFormHeader(short iItemId, eOrderLineType_t eLineType, int iOrderId, short iLang);
         /// <summary>iReservationsLineId -1 gives all room lines.</summary>

@@ -25,10 +25,9 @@ namespace GalvaRix
 
         public void Fill(BCDBInterface DBInterface, short iClientsItemId, int iClientId)
         {
-            DataSet ds = DBInterface.dsClientDetails(iClientsItemId, iClientId);
-            if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
+            DataRow dr = BCDBInterface.FirstRow(DBInterface.dsClientDetails(iClientsItemId, iClientId));
+            if (dr == null)
                 return;
-            DataRow dr = ds.Tables[0].Rows[0];
             sFullName = dr["sFullName"].ToString();
             sEmailAdd = dr["sEmailAdd"].ToString();
             sAddress = dr["sAddress"].ToString();

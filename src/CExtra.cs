@@ -22,10 +22,9 @@ namespace GalvaRix
 
         public void Fill(short iItemId, short iExtraId)
         {
-            DataSet ds = _DBInterface.dsExtras(iItemId, iExtraId);
-            if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
+            DataRow dr = BCDBInterface.FirstRow(_DBInterface.dsExtras(iItemId, iExtraId));
+            if (dr == null)
                 return;
-            DataRow dr = ds.Tables[0].Rows[0];
             bHidePackageLines = Convert.ToBoolean(dr["bHidePackageLines"]);
             bOverLoadOnRoom = Convert.ToBoolean(dr["bOverLoadOnRoom"]);
             eDebitType = (eDebitType_t)Convert.ToInt32(dr["iDebitType"]);

@@ -28,9 +28,8 @@ namespace GalvaRix
 
         internal static string FirstValue(DataSet ds, string sColumn)
         {
-            if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
-                return null;
-            return ds.Tables[0].Rows[0][sColumn].ToString();
+            DataRow dr = BCDBInterface.FirstRow(ds);
+            return dr == null ? null : dr[sColumn].ToString();
         }
     }
 
