@@ -160,6 +160,24 @@ namespace GalvaRix.Tests
             Assert.Equal(new[] { 2003, 2004 }, LineIds(oRes.lstAdds));
         }
 
+        [Fact]
+        public void Fill_GroupedLines_SumEqualLines_KeepCouponOnlyWhereTheGroupAgrees()
+        {
+            // 1003 repeats the double room 1001 but for its coupon and a child; 1004 repeats it at
+            // another unit price.
+            DataSet ds = BookingData.Load();
+            DataTable tbl = ds.Tables["ReservationLines"];
+            Line(ds, 1001)["bCoupon"] = true;
+            DataRow drSame = tbl.Rows.Add(Line(ds, 1001).ItemArray), drOther = tbl.Rows.Add(Line(ds, 1001).ItemArray);
+            drSame["iLineId"] = 1003; drSame["iChilds"] = 1; drSame["bCoupon"] = false;
+            drOther["iLineId"] = 1004; drOther["cUnitPrice"] = 250m;
+
+            List<CSubItem> lst = Fill(ds).lstSubItems_GroupBy;
+
+            Assert.Equal(new[] { (10, 2, 4, 1, 1200m, false), (11, 1, 2, 1, 900m, true), (10, 1, 2, 0, 600m, true) },
+                lst.Select(s => (s.iSubItemId, (int)s.iRooms, (int)s.iAdults, (int)s.iChilds, s.cPrice, s.bCoupon)));
+        }
+
         [Theory]
         [InlineData(true, 1)]
         [InlineData(false, 15)]

@@ -30,9 +30,10 @@ namespace GalvaRix.Tests
         }
 
         // Room lines paid by a value coupon (the -888 marker) print no price and are not counted.
+        // The booking's room lines differ in sub item, so each is a group of its own.
         private static decimal GroupedTotal(DataSet ds)
         {
-            return Sum(ds, "ReservationLinesGroupBy", "cLinePrice", "bMaxbCoupon = false") + Sum(ds, "Adds", "cAdds", "iResLineId >= 99 AND bCoupon = 0");
+            return Sum(ds, "ReservationLines", "cLinePrice", "bCoupon = false") + Sum(ds, "Adds", "cAdds", "iResLineId >= 99 AND bCoupon = 0");
         }
 
         private static decimal RealLinesTotal(DataSet ds)
@@ -72,7 +73,7 @@ namespace GalvaRix.Tests
         // Copies the booking's header, lines and extras under another line type.
         private static void CopyAs(DataSet ds, eOrderLineType_t eLineType)
         {
-            foreach (string s in new[] { "ReservationHeaders", "ReservationLines", "ReservationLinesGroupBy", "Adds" })
+            foreach (string s in new[] { "ReservationHeaders", "ReservationLines", "Adds" })
                 foreach (DataRow dr in ds.Tables[s].Select("iLineType = " + (int)eOrderLineType_t.Booking))
                     ds.Tables[s].Rows.Add(dr.ItemArray)["iLineType"] = (int)eLineType;
         }
@@ -94,7 +95,7 @@ namespace GalvaRix.Tests
             Assert.Equal(dtStart.ToString("ddd dd MMM yyyy", us), oOrder.Element("dtCheckin").Value);
             Assert.Equal(dtStart.AddDays(iNights).ToString("ddd dd MMM yyyy", us), oOrder.Element("dtCheckout").Value);
             Assert.Equal(iNights + " nights", oOrder.Element("sNights").Value);
-            Assert.Equal(ds.Tables["ReservationLinesGroupBy"].Rows.Count, oOrder.Elements("SubItem").Count());
+            Assert.Equal(ds.Tables["ReservationLines"].Rows.Count, oOrder.Elements("SubItem").Count());
             Assert.Equal(GroupedTotal(ds), GrandTotal(oRoot));
         }
 
@@ -137,7 +138,7 @@ namespace GalvaRix.Tests
 
             XElement oQuotation = Form(ds, eOrderLineType_t.Line_Quotation).Element("Order");
 
-            Assert.Equal(ds.Tables["ReservationLinesGroupBy"].Select("iLineType = 1").Length, oQuotation.Elements("SubItem").Count());
+            Assert.Equal(ds.Tables["ReservationLines"].Select("iLineType = 1").Length, oQuotation.Elements("SubItem").Count());
             Assert.Null(oQuotation.Element("ResTotal"));
             Assert.NotNull(Form(ds).Element("Order").Element("ResTotal"));
         }
@@ -205,7 +206,7 @@ namespace GalvaRix.Tests
             DataRow drExtra = BookingData.Row(ds, "Adds", "iLineId", 2002);
             BookingData.Row(ds, "Extras", "iExtraId", drExtra["iExtraId"])["bOverLoadOnRoom"] = true;
             // The first room's adults cover the extra's per-person price, so all of it lands there.
-            decimal cRoom = (decimal)ds.Tables["ReservationLinesGroupBy"].Rows[0]["cLinePrice"] + (decimal)drExtra["cAdds"];
+            decimal cRoom = (decimal)BookingData.Row(ds, "ReservationLines", "iLineId", 1001)["cLinePrice"] + (decimal)drExtra["cAdds"];
             decimal cTotal = GroupedTotal(ds);
 
             XElement oRoot = Form(ds);

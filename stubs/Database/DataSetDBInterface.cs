@@ -1,7 +1,9 @@
 // A stand-in for the hotel's SQL database and its stored procedures, which can't be had here.
-// Every member selects, from in-memory tables the caller provides, the rows its parameters name.
+// Every member selects, from in-memory tables the caller provides, the rows its parameters name;
+// the grouped room lines are computed from the room lines.
 
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 
@@ -14,7 +16,7 @@ namespace GalvaRix.Stubs
     /// rows whose key columns equal its parameters; a missing table gives one empty table. Line
     /// types, join types and text kinds are stored as int. Tables and key columns (a line id of 0 or
     /// -1 selects all lines):
-    /// ReservationHeaders, ReservationLinesGroupBy: iItemId, iLineType, iOrderId; ReservationLines: the same and iLineId;
+    /// ReservationHeaders: iItemId, iLineType, iOrderId; ReservationLines: the same and iLineId (also grouped);
     /// Adds: iItemId, iLineType, iOrderId, iReservationLineId;
     /// Coupons, NightPrices, MealsPlan, MonthlyPayments: iItemId, iReservationsLineId;
     /// MonthlyPayments_RoomExtras, MonthlyPayments_ResExtras, AddsTiming, Activities: iItemId, iAddsLineId;
@@ -95,9 +97,9 @@ namespace GalvaRix.Stubs
             return (iLineId > 0) ? (object)iLineId : null;
         }
 
-        // Reservation loading. iLang, bWithCPaid, eInvoiceType, bWithRoomingListDetails, bIsDailyRates,
-        // eResFillType and bSelected are ignored: the stand-in returns the same rows either way, with
-        // whatever columns (cPaid, bStaff, ...) the caller's table holds.
+        // Reservation loading. iLang, bWithCPaid, eInvoiceType, bWithRoomingListDetails and bSelected
+        // are ignored: the stand-in returns the same rows either way, with whatever columns (cPaid,
+        // bStaff, ...) the caller's table holds.
         public override DataSet dsReservationFormHeader(short iItemId, eOrderLineType_t eLineType, int iOrderId, short iLang)
         {
             return dsSelect("ReservationHeaders", "iItemId", iItemId, "iLineType", (int)eLineType, "iOrderId", iOrderId);
@@ -113,9 +115,50 @@ namespace GalvaRix.Stubs
             return dsSelect("ReservationLines", "iItemId", iItemId, "iLineType", (int)eLineType, "iOrderId", iOrderId);
         }
 
+        /// <summary>
+        /// The order's ReservationLines as the database groups them: lines with equal iSubItemId, bDorm,
+        /// bMngByBed, dtStart, dtEnd, sCheckInTime, sCheckOutTime, cUnitPrice and cDiscount become one
+        /// row, in the order of their first line. With daily rates in a Full fill the dates are no part
+        /// of the key (the database then groups over the active periods). iRooms counts the lines;
+        /// iAdults, iChilds, iInfants and cLinePrice are summed; bMaxbCoupon and bMinbCoupon are the
+        /// largest and the smallest bCoupon. Other columns are those of the group's first line.
+        /// </summary>
         public override DataSet dsReservationFormLines_GroupBy(short iItemId, eOrderLineType_t eLineType, int iOrderId, short iLang, bool bIsDailyRates, eResFill_t eResFillType)
         {
-            return dsSelect("ReservationLinesGroupBy", "iItemId", iItemId, "iLineType", (int)eLineType, "iOrderId", iOrderId);
+            DataTable tblLines = dsReservationFormLines(iItemId, eLineType, iOrderId, iLang).Tables[0];
+            DataTable tbl = tblLines.Clone();
+            tbl.Columns.Add("iRooms", typeof(int));
+            tbl.Columns.Add("bMaxbCoupon", typeof(bool));
+            tbl.Columns.Add("bMinbCoupon", typeof(bool));
+            List<string> lstKey = new List<string> { "iSubItemId", "bDorm", "bMngByBed", "sCheckInTime", "sCheckOutTime", "cUnitPrice", "cDiscount" };
+            if (!bIsDailyRates || eResFillType != eResFill_t.Full)
+                lstKey.AddRange(new[] { "dtStart", "dtEnd" });
+            Dictionary<string, DataRow> dicGroups = new Dictionary<string, DataRow>();
+            foreach (DataRow drLine in tblLines.Rows)
+            {
+                string sKey = string.Join("|", lstKey.ConvertAll(s => Convert.ToString(drLine[s], CultureInfo.InvariantCulture)));
+                bool bCoupon = Convert.ToBoolean(drLine["bCoupon"]);
+                DataRow drGroup;
+                if (!dicGroups.TryGetValue(sKey, out drGroup))
+                {
+                    drGroup = tbl.Rows.Add(drLine.ItemArray);
+                    drGroup["iRooms"] = 0;
+                    drGroup["bMaxbCoupon"] = bCoupon;
+                    drGroup["bMinbCoupon"] = bCoupon;
+                    dicGroups.Add(sKey, drGroup);
+                }
+                else
+                {
+                    foreach (string sColumn in new[] { "iAdults", "iChilds", "iInfants", "cLinePrice" })
+                        drGroup[sColumn] = Convert.ToDecimal(drGroup[sColumn]) + Convert.ToDecimal(drLine[sColumn]);
+                    drGroup["bMaxbCoupon"] = (bool)drGroup["bMaxbCoupon"] || bCoupon;
+                    drGroup["bMinbCoupon"] = (bool)drGroup["bMinbCoupon"] && bCoupon;
+                }
+                drGroup["iRooms"] = (int)drGroup["iRooms"] + 1;
+            }
+            DataSet ds = new DataSet();
+            ds.Tables.Add(tbl);
+            return ds;
         }
 
         public override DataSet dsReservationFormCoupons(short iItemId, int iReservationsLineId)
