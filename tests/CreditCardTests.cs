@@ -57,14 +57,14 @@ namespace GalvaRix.Tests
             Gateway.Approve = true;
             CUser User = new CUser();
             ZCreditCommitFullTransactionRequest Req = Request(null);
+            EzCreditService Svc = new EzCreditService() { User = User };
 
-            ZCreditCommitFullTransactionResponse Res = new EzCreditService() { User = User }.ValidateCreditCard(Req);
+            ZCreditCommitFullTransactionResponse Res = Svc.ValidateCreditCard(Req);
 
             Assert.False(Res.HasError);
             Assert.False(User.CreditTokeSupport);
-            Assert.Equal(sCard, Req.CardNumber);
-            Assert.Equal(EzCreditService.EzTerminalNumber, Req.TerminalNumber);
-            Assert.Equal(EzCreditService.EzTerminalPass, Req.Password);
+            Assert.Equal((sCard, "1001", "pass"), (Req.CardNumber, Req.TerminalNumber, Req.Password));
+            Assert.False(Svc.CommitFullTransaction(Req, null).HasError);
         }
 
         [Fact]

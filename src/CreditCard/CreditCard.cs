@@ -51,17 +51,17 @@ namespace GalvaRix.CreditCard
                     return Res.Res;
                 }
             }
+            else
+                return Res.Res; // a declined card is not validated again on the built-in terminal
 
-            // Restore the card number and switch to the built-in terminal credentials, so any
-            // failed probe ends in an ordinary validation.
+            // Restore the card number and validate it once more on the built-in terminal, so a
+            // failed probe ends in an ordinary validation; the caller's request keeps its own
+            // terminal, which a later charge needs.
             Req.CardNumber = p;
 
             User.CreditTokeSupport = false;
 
-            Req.TerminalNumber = EzTerminalNumber;
-            Req.Password = EzTerminalPass;
-
-            return new EzCore.External.Services.Zcredit.CreditCard().ValidateCard(Req);
+            return new EzCore.External.Services.Zcredit.CreditCard().ValidateCard(new ZCreditCommitFullTransactionRequest() { TerminalNumber = EzTerminalNumber, Password = EzTerminalPass, CardNumber = p, Track2 = Req.Track2, ExpDate_MMYY = Req.ExpDate_MMYY, HolderID = Req.HolderID, CVV = Req.CVV });
         }
         public ZCreditCommitFullTransactionResponse CommitFullTransaction(ZCreditCommitFullTransactionRequest Req, string Token)
         {
