@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace GalvaRix
@@ -104,11 +105,6 @@ namespace GalvaRix
 
                 eOTH_HU = (eOthHu_t)Convert.ToInt16(dr["iOTH_HU"]);
                 eTariffType = (eTariffType_t)Convert.ToInt16(dr["iTariffType"]);
-                // bMonthly is taken from the stored tariff type before the switch. A
-                // PropertyMonthly mode changes eTariffType to Monthly but leaves bMonthly
-                // unchanged, and bMonthly is the flag that controls the monthly payment loads
-                // below.
-                bMonthly = (eTariffType == eTariffType_t.Monthly);
 
                 switch (ires_mode)
                 {
@@ -139,6 +135,9 @@ namespace GalvaRix
                         eResMode = FormResMode_t.OneLinesInGroup;
                         break;
                 }
+                // bMonthly follows the tariff type the switch settles on (a PropertyMonthly mode
+                // makes it Monthly), and controls the monthly payment loads below.
+                bMonthly = (eTariffType == eTariffType_t.Monthly);
 
 
                 iCurrency = Convert.ToInt16(dr["iCurrency"]);
@@ -468,11 +467,11 @@ namespace GalvaRix
                             oSubItem.MealsPlan.lst = new ArrayList();
                         }
 
-                        // Places each meal row at list position j. While the list holds fewer than
-                        // j entries, placeholder lines are added whose iIndex equals their
-                        // position. For example, if row 0 is added and then j becomes 3 with a
-                        // count of 1, the placeholders at index 1 and 2 are added before the row.
-                        while (j > oSubItem.MealsPlan.lst.Count)
+                        // Places each meal row at list position iIndex. While the list holds fewer
+                        // than iIndex entries, placeholder lines are added whose iIndex equals their
+                        // position. For example, if row 0 is added and then a row of index 3 comes
+                        // with a count of 1, the placeholders at index 1 and 2 are added before it.
+                        while (oLine.iIndex > oSubItem.MealsPlan.lst.Count)
                         {
                             CMealPlanLine oTmpLine = new CMealPlanLine();
                             oTmpLine.iItemId = Convert.ToInt16(dsMeals.Tables[0].Rows[j]["iItemId"]);
@@ -778,8 +777,8 @@ namespace GalvaRix
                             DataSet oDataSet;
                             // Monthly payments for an extra come from the room-extras query when
                             // the extra is tied to a reservation line, and from the
-                            // reservation-extras query otherwise. The amounts are parsed without
-                            // the separator swap used for rooms.
+                            // reservation-extras query otherwise. The stored amounts use '.' as
+                            // their decimal point, whatever the current culture.
                             if (oAdd.iReservationLineId > 0)
                                 oDataSet = _DBInterface.dsRoomMonthlyPayments_RoomExtras(iItemId, oAdd.iLineId, eInvoiceType);
                             else
@@ -792,7 +791,7 @@ namespace GalvaRix
                                 oLine.iPaymentIndex = Convert.ToInt32(oDataSet.Tables[0].Rows[j]["iPaymentIndex"]);
                                 try
                                 {
-                                    oLine.cAmount = Convert.ToDecimal(oDataSet.Tables[0].Rows[j]["sValue"]);
+                                    oLine.cAmount = Convert.ToDecimal(oDataSet.Tables[0].Rows[j]["sValue"], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {

@@ -160,7 +160,7 @@ namespace GalvaRix
                  ******************************/
 
                 XmlDocument oXmlDoc = new XmlDocument();
-                oXmlDoc.CreateXmlDeclaration("1.0", "utf-8", null);
+                oXmlDoc.AppendChild(oXmlDoc.CreateXmlDeclaration("1.0", "utf-8", null));
 
                 XmlElement oParentElm;
                 XmlText oForText;

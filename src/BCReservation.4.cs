@@ -337,14 +337,14 @@ namespace GalvaRix
                 RootNode.AppendChild(node);
 
                 node = xmlDoc.CreateElement("sReceived");
-                xmltxt = xmlDoc.CreateTextNode(Res.dtReceived.ToString("ddd dd MMM yyyy hh:mm:ss", new CultureInfo("en-US")));
+                xmltxt = xmlDoc.CreateTextNode(Res.dtReceived.ToString("ddd dd MMM yyyy HH:mm:ss", new CultureInfo("en-US")));
                 node.AppendChild(xmltxt);
                 RootNode.AppendChild(node);
 
 
                 node = xmlDoc.CreateElement("sLastUpdate");
-                xmltxt = xmlDoc.CreateTextNode(Res.dtLastUpdate == DateTime.MinValue ? Res.dtReceived.ToString("ddd dd MMM yyyy hh:mm:ss", new CultureInfo("en-US")) :
-                        Res.dtLastUpdate.ToString("ddd dd MMM yyyy hh:mm:ss", new CultureInfo("en-US")));
+                xmltxt = xmlDoc.CreateTextNode(Res.dtLastUpdate == DateTime.MinValue ? Res.dtReceived.ToString("ddd dd MMM yyyy HH:mm:ss", new CultureInfo("en-US")) :
+                        Res.dtLastUpdate.ToString("ddd dd MMM yyyy HH:mm:ss", new CultureInfo("en-US")));
                 node.AppendChild(xmltxt);
                 RootNode.AppendChild(node);
 
@@ -932,6 +932,7 @@ namespace GalvaRix
                 }
                 else
                 {
+                    sToPrintClient = "";
                     if (ContactAsClient.sAddress.Length > 0)
                     {
                         sToPrintClient += ContactAsClient.sAddress;
@@ -1231,11 +1232,11 @@ namespace GalvaRix
                 //Checkin Remark
                 if (Res.sCheckinTime.Length > 0)
                 {
-                    ClientLines = Res.sRemark.Replace("\n", "~").Split(Convert.ToChar("~"));
+                    ClientLines = Res.sCheckinTime.Replace("\n", "~").Split(Convert.ToChar("~"));
                     for (int iRow = 0; ClientLines != null && iRow < ClientLines.Length; iRow++)
                     {
 
-                        node = xmlDoc.CreateElement("sPrivateRemark");
+                        node = xmlDoc.CreateElement("sCheckinRemark");
                         RootNode.AppendChild(node);
 
                         node2 = xmlDoc.CreateElement("Line");

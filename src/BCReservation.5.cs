@@ -54,10 +54,10 @@ namespace GalvaRix
                                 {
                                     if (dt.Date == meal.dtDate.Date)
                                     {
-                                        // Charges adults or children, never both: with 2 adults
-                                        // the amount is 2 × the adult unit price, and children on
-                                        // that entry add nothing.
-                                        var cAmount = meal.iAdults > 0 ? cAdd.cUnitPrice_Adult * meal.iAdults: cAdd.cUnitPrice_Child * meal.iChilds;
+                                        // Charges adults and children: with 2 adults and 1 child
+                                        // the amount is 2 × the adult unit price plus the child
+                                        // unit price.
+                                        var cAmount = cAdd.cUnitPrice_Adult * meal.iAdults + cAdd.cUnitPrice_Child * meal.iChilds;
                                         cSubPrice += cAmount;
                                         // Each matching meal adds its own Night row after the room
                                         // night, blank except for its price and a "count x
@@ -70,7 +70,7 @@ namespace GalvaRix
                                         XmlNight.AppendChild(NewChildNode(Doc, "Children", string.Empty));
                                         XmlNight.AppendChild(NewChildNode(Doc, "Infants", string.Empty));
                                         XmlNight.AppendChild(NewChildNode(Doc, "Board", string.Empty));
-                                        XmlNight.AppendChild(NewChildNode(Doc, "Rate", string.Format("{0} x {1}", meal.iAdults > 0 ? meal.iAdults : meal.iChilds, cAdd.sDesc)));
+                                        XmlNight.AppendChild(NewChildNode(Doc, "Rate", string.Format("{0} x {1}", meal.iAdults + meal.iChilds, cAdd.sDesc)));
                                         // Only the first meal entry matching this night counts for
                                         // each extra.
                                         break;

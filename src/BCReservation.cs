@@ -156,9 +156,8 @@ public abstract partial class BCReservation
         this.eTariffType = eTariffType_t.NIGHTS;
         this.eOTH_HU = eOthHu_t.NONE;
 
-        // No null check here, so lstSubItems must be assigned before Clear is called; the
-        // constructor leaves it null.
-        lstSubItems.Clear();
+        if (lstSubItems != null)
+            lstSubItems.Clear();
         if (lstAdds != null)
             lstAdds.Clear();
         if (lstSubItems_GroupBy != null)

@@ -208,7 +208,7 @@ namespace GalvaRix
 
                     // The unit price after discount is worked out before prices are hidden, so it
                     // always comes from the real amount.
-                    Line_Res.cUnitPrice_AfterDiscount = Line_Res.cPrice / Line_Res.iQty;
+                    Line_Res.cUnitPrice_AfterDiscount = Line_Res.iQty == 0 ? 0 : Line_Res.cPrice / Line_Res.iQty;
 
                     if(bHideLinePrice)
                     {
@@ -447,8 +447,9 @@ namespace GalvaRix
                     Line_Res.sDesc = " - " + _DBInterface.Translate("date", eLang);
                     Line_Res.iQty = Convert.ToInt16(((CMealTimingLine)A.lstMealsTiming[i]).iAdults + ((CMealTimingLine)A.lstMealsTiming[i]).iChilds);
                     // Each meal timing gets its own line, with adults plus children as the
-                    // quantity. It uses the same one-day shift for MealSelectedZMOnly.
-                    Line_Res.sDate = "  " + ((CMealTimingLine)A.lstMealsTiming[i]).dtDate.AddDays(A.eExtraType == eExtraType_t.MealSelectedZMOnly ? 1 : 0).ToString("dd/MM/yyyy");
+                    // quantity. It uses the same one-day shift for MealSelectedZMOnly outside
+                    // District mode.
+                    Line_Res.sDate = "  " + ((CMealTimingLine)A.lstMealsTiming[i]).dtDate.AddDays(A.eExtraType == eExtraType_t.MealSelectedZMOnly && Res.eResMode != FormResMode_t.District ? 1 : 0).ToString("dd/MM/yyyy");
 
                     
                     LRes.Add(Line_Res);
@@ -759,7 +760,7 @@ namespace GalvaRix
 
                                 tmpSubItem.cPrice += tmpPrice;
                                 tmpSubItem.cUnitPrice += tmpPrice;
-                                tmpSubItem.cDiscount += A.cDiscount;
+                                tmpSubItem.cDiscount += A.cDiscount * tmpPrice / A.cPrice;
 
                                 price -= tmpPrice;
                             }
@@ -793,7 +794,7 @@ namespace GalvaRix
 
                                 tmpSubItem.cPrice += tmpPrice;
                                 tmpSubItem.cUnitPrice += tmpPrice;
-                                tmpSubItem.cDiscount += A.cDiscount;
+                                tmpSubItem.cDiscount += A.cDiscount * tmpPrice / A.cPrice;
 
                                 price -= tmpPrice;
                             }

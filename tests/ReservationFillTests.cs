@@ -97,6 +97,8 @@ namespace GalvaRix.Tests
             Assert.Empty(oRes.lstSubItems_GroupBy);
             Assert.Equal(new[] { 7m, 20m, 100m }, new[] { oRes.cTax_1, oRes.cDiscount, oRes.cPaid });
             Assert.Equal((500, iOrder, "Arriving late in the evening"), (oRes.iClientId, oRes.iOrderId, oRes.sRemark));
+            // A reservation that was never filled has no room list yet.
+            Assert.Null(Record.Exception(() => new TestReservation().Clear()));
         }
 
         [Fact]
@@ -179,22 +181,32 @@ namespace GalvaRix.Tests
         }
 
         [Theory]
-        [InlineData(true, 1)]
-        [InlineData(false, 15)]
-        public void Fill_MonthlyTariff_LaterPaymentsFallOnDay1OnlyWithCoordination(bool bCoordinate, int iLaterDay)
+        [InlineData(true, 1, false)]
+        [InlineData(false, 15, false)]
+        [InlineData(false, 15, true)]
+        public void Fill_MonthlyTariff_LaterPaymentsFallOnDay1OnlyWithCoordination(bool bCoordinate, int iLaterDay, bool bPropertyMonthlyMode)
         {
+            // A PropertyMonthly mode makes a reservation stored with a nightly tariff monthly.
             DataSet ds = BookingData.Load();
-            Header(ds)["iTariffType"] = (int)eTariffType_t.Monthly;
+            if (bPropertyMonthlyMode)
+                Header(ds)["iResMode"] = (int)eResMode_t.PropertyMonthly;
+            else
+                Header(ds)["iTariffType"] = (int)eTariffType_t.Monthly;
             Line(ds, 1001)["dtStart"] = new DateTime(2026, 7, 15);
             Line(ds, 1001)["dtEnd"] = new DateTime(2026, 10, 14);
             for (int i = 0; i < 3; i++)
+            {
                 BookingData.AddRow(ds, "MonthlyPayments", new { iItemId = iItem, iReservationsLineId = 1001, iPaymentIndex = i, sValue = "500.50", iInvoiceId = 0 });
+                BookingData.AddRow(ds, "MonthlyPayments_RoomExtras", new { iItemId = iItem, iAddsLineId = 2001, iPaymentIndex = i, sValue = "20.50", iInvoiceId = 0 });
+            }
 
             TestReservation oRes = WithCommaDecimals(() => Fill(ds, bCoordinate));
 
+            Assert.Equal(eTariffType_t.Monthly, oRes.eTariffType);
             CResMonthlyPaymentLine[] aPayments = oRes.lstSubItems[0].lstMonthlyPayments.Cast<CResMonthlyPaymentLine>().ToArray();
             Assert.Equal(new[] { new DateTime(2026, 7, 15), new DateTime(2026, 8, iLaterDay), new DateTime(2026, 9, iLaterDay) }, aPayments.Select(p => p.dtDate));
             Assert.All(aPayments, p => Assert.Equal(500.50m, p.cAmount));
+            Assert.Equal(new[] { 20.50m, 20.50m, 20.50m }, oRes.lstSubItems[0].lstAdds[0].lstMonthlyPayments.Cast<CResMonthlyPaymentLine>().Select(p => p.cAmount));
         }
 
         [Theory]

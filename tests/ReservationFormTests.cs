@@ -218,6 +218,65 @@ namespace GalvaRix.Tests
         }
 
         [Fact]
+        public void OrderExtraOverloadedOnRooms_SpreadsItsDiscountWithItsPrice()
+        {
+            // Each room's 2 adults take 160 of the extra's 240 at 80 a person, so the first room
+            // gets 160 and the second the last 80, with the discount of 24 split 16 and 8.
+            DataSet ds = BookingData.Load();
+            DataRow drExtra = BookingData.Row(ds, "Adds", "iLineId", 2002);
+            drExtra["cAdds"] = 240m; drExtra["cDiscount"] = 24m;
+            BookingData.Row(ds, "Extras", "iExtraId", drExtra["iExtraId"])["bOverLoadOnRoom"] = true;
+            TestReservation oRes = BookingData.Reservation(ds);
+
+            oRes.xmlReservationForm(BookingData.iItemId, BookingData.iOrderId, eOrderLineType_t.Booking, 0, false, eResFormType_t.eResVoucher);
+
+            Assert.Equal(new[] { 16m, 8m }, oRes.lstSubItems.Select(s => s.cDiscount));
+            Assert.Equal(new[] { 16m, 8m }, oRes.lstSubItems_GroupBy.Select(s => s.cDiscount));
+        }
+
+        [Fact]
+        public void MealExtra_NightRowChargesAdultsAndChildren()
+        {
+            DataSet ds = BookingData.Load();
+            DataRow drMeal = BookingData.Row(ds, "Adds", "iLineId", 2001);
+            drMeal["iExtraType"] = (int)eExtraType_t.HB; drMeal["iQty_Adult"] = 2; drMeal["iQty_Child"] = 1;
+            drMeal["cUnitPrice_Adult"] = 30m; drMeal["cUnitPrice_Child"] = 10m;
+            BookingData.AddRow(ds, "AddsTiming", new { iItemId = BookingData.iItemId, iAddsLineId = 2001, dtDate = new DateTime(2026, 7, 1), iAdults = (short)2, iChilds = (short)1 });
+
+            XElement oRoom = Form(ds, iLineId: 1001).Element("Order").Element("SubItem");
+
+            XElement oMeal = oRoom.Elements("Night").Single(n => n.Element("Date").Value == "");
+            Assert.StartsWith("70.00 ", oMeal.Element("Price").Value);
+            Assert.StartsWith("3 x ", oMeal.Element("Rate").Value);
+            Assert.StartsWith((Sum(ds, "NightPrices", "cPrice", "iReservationsLineId = 1001") + 70m).ToString("0.00", CultureInfo.InvariantCulture) + " ", oRoom.Element("sSubTotal").Value);
+        }
+
+        [Fact]
+        public void Header_CheckinTime_PrintsItAsCheckinRemark()
+        {
+            DataSet ds = BookingData.Load();
+            BookingData.Row(ds, "ReservationHeaders", "iOrderId", BookingData.iOrderId)["sCheckinTime"] = "14:00";
+
+            XElement oOrder = Form(ds).Element("Order");
+
+            Assert.Equal("14:00", oOrder.Element("sCheckinRemark").Element("Line").Value);
+            Assert.Null(oOrder.Element("sPrivateRemark"));
+        }
+
+        [Fact]
+        public void ExtraOfQuantityZero_StillPrintsWithTheOtherLines()
+        {
+            DataSet ds = BookingData.Load();
+            DataRow drExtra = BookingData.Row(ds, "Adds", "iLineId", 2002);
+            drExtra["iQty"] = 0;
+
+            XElement oRoot = Form(ds);
+
+            Assert.Equal((decimal)drExtra["cAdds"], Price(Line(oRoot.Element("Order").Element("ResExtras"), drExtra["sExtraDesc"].ToString())));
+            Assert.Equal(GroupedTotal(ds), GrandTotal(oRoot));
+        }
+
+        [Fact]
         public void QuotationPriceList_UsesLatestEndDateOfTheRooms()
         {
             DataSet ds = BookingData.Load();
