@@ -61,7 +61,7 @@ namespace GalvaRix.CreditCard
 
             User.CreditTokeSupport = false;
 
-            return new EzCore.External.Services.Zcredit.CreditCard().ValidateCard(new ZCreditCommitFullTransactionRequest() { TerminalNumber = EzTerminalNumber, Password = EzTerminalPass, CardNumber = p, Track2 = Req.Track2, ExpDate_MMYY = Req.ExpDate_MMYY, HolderID = Req.HolderID, CVV = Req.CVV });
+            return ValidateOnBuiltInTerminal(Req, p);
         }
         public ZCreditCommitFullTransactionResponse CommitFullTransaction(ZCreditCommitFullTransactionRequest Req, string Token)
         {
@@ -85,7 +85,7 @@ namespace GalvaRix.CreditCard
                 // on the built-in terminal; a failed lookup leaves the response without a token.
                 if (this.User.NeedToken && string.IsNullOrEmpty(Token))
                 {
-                    ZCreditCommitFullTransactionResponse ResToken = new EzCore.External.Services.Zcredit.CreditCard().ValidateCard(new ZCreditCommitFullTransactionRequest() { TerminalNumber = EzTerminalNumber, Password = EzTerminalPass, CardNumber = p, Track2 = Req.Track2, ExpDate_MMYY = Req.ExpDate_MMYY, HolderID = Req.HolderID, CVV = Req.CVV });
+                    ZCreditCommitFullTransactionResponse ResToken = ValidateOnBuiltInTerminal(Req, p);
                     if (!ResToken.HasError)
                         Res.Token = ResToken.Token;
                 }
@@ -94,6 +94,13 @@ namespace GalvaRix.CreditCard
             }
 
             return Res;
+        }
+
+        // Validates card number p with the rest of Req's card data on the built-in terminal,
+        // leaving Req as it is.
+        private static ZCreditCommitFullTransactionResponse ValidateOnBuiltInTerminal(ZCreditCommitFullTransactionRequest Req, string p)
+        {
+            return new EzCore.External.Services.Zcredit.CreditCard().ValidateCard(new ZCreditCommitFullTransactionRequest() { TerminalNumber = EzTerminalNumber, Password = EzTerminalPass, CardNumber = p, Track2 = Req.Track2, ExpDate_MMYY = Req.ExpDate_MMYY, HolderID = Req.HolderID, CVV = Req.CVV });
         }
 
         public ZCreditTokenDataResponse RequestTokenData(ZCreditTokenDataRequest Req, TimeSpan Timeout)
